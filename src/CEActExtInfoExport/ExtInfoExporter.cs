@@ -120,7 +120,7 @@ namespace CEActExtInfoExport
                 {
                     doc = docProcess.AllExportDocumentsExcluded.FirstOrDefault(p => p.DocumentId == extInfo.DocumentId);
                 }
-                if ((anyDocSelected && isFinal == false && !doc.IsSelectedForBulkOperation))
+                if ((anyDocSelected && isFinal == false && (doc == null || !doc.IsSelectedForBulkOperation)))
                 {
                     continue;
                 }
