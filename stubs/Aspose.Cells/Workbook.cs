@@ -289,6 +289,10 @@ namespace Aspose.Cells
 
         public void Sort(Cells cells, CellArea area)
         {
+            if (area.EndRow < area.StartRow)
+            {
+                return; // an area with no rows: nothing to sort
+            }
             cells.Sheet.Range(area.StartRow + 1, area.StartColumn + 1, area.EndRow + 1, area.EndColumn + 1)
                 .Sort(Key1 - area.StartColumn + 1, Order1 == SortOrder.Ascending ? XLSortOrder.Ascending : XLSortOrder.Descending);
         }
