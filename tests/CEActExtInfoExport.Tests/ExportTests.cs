@@ -73,5 +73,51 @@ namespace CEActExtInfoExport.Tests
             Assert.Equal(new[] { "a,b", "", "", "" }, Column(sheet, "M"));
             Assert.True(sheet.Column("N").IsHidden);
         }
+
+        [Fact]
+        public void PreviewListsOnlySelectedExportDocumentsOfAttachments()
+        {
+            var attachment = new WorkflowDocument { OriginType = OriginTypes.Attachment };
+            attachment.ExportDocuments.AddRange(new[]
+            {
+                new WorkflowDocument { DocumentId = 3, IsSelectedForBulkOperation = true },
+                new WorkflowDocument { DocumentId = 4, IsSelectedForBulkOperation = true },
+                new WorkflowDocument { DocumentId = 5 }
+            });
+            var document = new WorkflowDocument { OriginType = OriginTypes.Document };
+            document.ExportDocuments.Add(new WorkflowDocument { DocumentId = 1, IsSelectedForBulkOperation = true });
+            var process = new DocumentProcess
+            {
+                ProcessId = 7,
+                Attachments = { document, attachment },
+                ExtInfos = { Info(1, "document.pdf"), Info(5, "unselected.pdf"), Info(4, "deleted.pdf", deleted: true), Info(3, "selected.pdf") }
+            };
+            var exporter = Exporter();
+            exporter.FieldPop = new FieldPopulator();
+
+            string path = exporter.CreateExcelFile(process, Settings(), null, useSelection: true, isFinal: false);
+
+            using var book = new XLWorkbook(path);
+            var sheet = book.Worksheet(1);
+            Assert.Equal(new[] { "selected.pdf", "deleted.pdf" }, Column(sheet, "C"));
+            Assert.Equal(new[] { "00001", "Del_00002" }, Column(sheet, "B"));
+        }
+
+        [Fact]
+        public void ExistingFileIsReplacedOnlyWhenOverwriteIsOn()
+        {
+            var process = new DocumentProcess { ProcessId = 7, ProcessTagDescription = "Case", ExtInfos = { Info(1, "one.pdf") } };
+            string path = Path.Combine(folder, "Case", "Inventaris 7.xlsx");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "old");
+
+            var error = Assert.Throws<Exception>(() => Exporter().Execute(process, Settings(), new FieldPopulator()));
+            Assert.StartsWith("Error creating XLS file", error.Message);
+            Assert.Equal("old", File.ReadAllText(path));
+
+            Exporter().Execute(process, Settings(overwrite: true), new FieldPopulator());
+            using var book = new XLWorkbook(path);
+            Assert.Equal(new[] { "one.pdf" }, Column(book.Worksheet(1), "C"));
+        }
     }
 }
