@@ -249,23 +249,37 @@ namespace Aspose.Cells
         }
     }
 
-    public class Pictures
+    // What a sheet holds a list of, by 0-based index.
+    public abstract class SheetItems<T>
     {
-        private readonly IXLWorksheet sheet;
-        private readonly List<Picture> pictures = new List<Picture>();
+        private readonly List<T> items = new List<T>();
 
-        internal Pictures(IXLWorksheet sheet)
+        internal SheetItems(IXLWorksheet sheet)
         {
-            this.sheet = sheet;
+            Sheet = sheet;
         }
 
-        public Picture this[int index] => pictures[index];
+        internal IXLWorksheet Sheet { get; }
+
+        public T this[int index] => items[index];
+
+        internal int AddItem(T item)
+        {
+            items.Add(item);
+            return items.Count - 1;
+        }
+    }
+
+    public class Pictures : SheetItems<Picture>
+    {
+        internal Pictures(IXLWorksheet sheet) : base(sheet)
+        {
+        }
 
         public int Add(int row, int column, string file)
         {
-            IXLCell cell = sheet.Cell(row + 1, column + 1);
-            pictures.Add(new Picture(sheet.AddPicture(file).MoveTo(cell), cell));
-            return pictures.Count - 1;
+            IXLCell cell = Sheet.Cell(row + 1, column + 1);
+            return AddItem(new Picture(Sheet.AddPicture(file).MoveTo(cell), cell));
         }
     }
 
@@ -322,24 +336,17 @@ namespace Aspose.Cells.Tables
         }
     }
 
-    public class ListObjectCollection
+    public class ListObjectCollection : SheetItems<ListObject>
     {
-        private readonly IXLWorksheet sheet;
-        private readonly List<ListObject> lists = new List<ListObject>();
-
-        internal ListObjectCollection(IXLWorksheet sheet)
+        internal ListObjectCollection(IXLWorksheet sheet) : base(sheet)
         {
-            this.sheet = sheet;
         }
-
-        public ListObject this[int index] => lists[index];
 
         public int Add(string firstCell, string lastCell, bool hasHeaders)
         {
-            IXLTable table = sheet.Range(firstCell + ":" + lastCell).CreateTable();
+            IXLTable table = Sheet.Range(firstCell + ":" + lastCell).CreateTable();
             table.ShowHeaderRow = hasHeaders;
-            lists.Add(new ListObject(table));
-            return lists.Count - 1;
+            return AddItem(new ListObject(table));
         }
     }
 }
