@@ -24,11 +24,10 @@ namespace CEActExtInfoExport.Settings
         public XmlElement SaveToXml(XmlDocument xml)
         {
             var xnFolder = xml.CreateElement("ArchiveXlsSettings");
-            XmlElement xn = null;
-            SaveValueToXml(xml, xn, xnFolder, ArchiveFolder, "ArchiveFolder");
-            SaveValueToXml(xml, xn, xnFolder, FileName, "FileName");
-            SaveValueToXml(xml, xn, xnFolder, LogoFilename, "LogoFilename");
-            SaveValueToXml(xml, xn, xnFolder, ParseValuesAsText.ToString(), "ParseValuesAsText");
+            SaveValueToXml(xml, xnFolder, ArchiveFolder, "ArchiveFolder");
+            SaveValueToXml(xml, xnFolder, FileName, "FileName");
+            SaveValueToXml(xml, xnFolder, LogoFilename, "LogoFilename");
+            SaveValueToXml(xml, xnFolder, ParseValuesAsText.ToString(), "ParseValuesAsText");
             return xnFolder;
         }
 
@@ -42,9 +41,9 @@ namespace CEActExtInfoExport.Settings
             return this;
         }
 
-        private void SaveValueToXml(XmlDocument xml, XmlElement xn, XmlElement xnFolder, string propValue, string propName)
+        private void SaveValueToXml(XmlDocument xml, XmlElement xnFolder, string propValue, string propName)
         {
-            xn = xml.CreateElement(propName);
+            var xn = xml.CreateElement(propName);
             xn.InnerText = propValue;
             xnFolder.AppendChild(xn);
         }
