@@ -120,7 +120,7 @@ namespace CEActExtInfoExport
                 {
                     doc = docProcess.AllExportDocumentsExcluded.FirstOrDefault(p => p.DocumentId == extInfo.DocumentId);
                 }
-                if ((anyDocSelected && isFinal == false && (doc == null || !doc.IsSelectedForBulkOperation)))
+                if (anyDocSelected && isFinal == false && (doc == null || !doc.IsSelectedForBulkOperation))
                 {
                     continue;
                 }
@@ -142,7 +142,7 @@ namespace CEActExtInfoExport
                 {
                     int rowIndex = docs.FindIndex(p => p.DocumentId == extInfo.DocumentId);
                     string docIndex = (rowIndex + 1).ToString("D5");
-                    if (extInfo.Deleted != null && (bool)extInfo.Deleted)
+                    if (extInfo.Deleted == true)
                     {
                         row[0] = extInfo.ProcessId;
                         row[1] = isFinal == true ? "" : $"Del_{docIndex}";
@@ -289,7 +289,7 @@ namespace CEActExtInfoExport
             worksheet.AutoFitColumns();
             worksheet.Cells.HideColumn(13);
 
-            progress.Report(new ProgressMessage($"Saving the Workbook", processId, ProgressTypes.ProcessLog));
+            progress.Report(new ProgressMessage("Saving the Workbook", processId, ProgressTypes.ProcessLog));
 
             if (File.Exists(filename))
             {
